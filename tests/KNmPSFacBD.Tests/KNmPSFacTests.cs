@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KNmPSFacBD;
-using KNmPSFacWCF;
 using Xunit;
 
 namespace KNmPSFacBD.Tests
