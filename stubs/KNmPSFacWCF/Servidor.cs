@@ -41,7 +41,7 @@ namespace KNmPSFacWCF
                     "CREATE TABLE RMT (USUARIO TEXT, EMPRESA TEXT, DATOS TEXT, FECHA DATETIME)", new object[0]);
             }
             ServiceHost host = new ServiceHost(typeof(Servidor));
-            host.AddServiceEndpoint(typeof(IKNmPSFacWCF), new NetTcpBinding(SecurityMode.None),
+            host.AddServiceEndpoint(typeof(IKNmPSFacWCF), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://localhost:" + puerto + "/KNmPSFacWCF");
             host.Open();
             return host;
