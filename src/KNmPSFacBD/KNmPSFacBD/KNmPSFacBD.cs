@@ -494,9 +494,7 @@ namespace KNmPSFacBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            ServiceWrapper<IKNmPSFacWCF> Channel;
-            Channel = new ServiceWrapper<IKNmPSFacWCF>(valueA, valueB);
-            com = Channel.Channel;
+            com = new ServiceWrapper<IKNmPSFacWCF>(valueA, valueB).Channel;
         }
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
